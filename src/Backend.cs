@@ -114,6 +114,20 @@ namespace Clutter {
         
         [DllImport("libclutter-win32-1.0-0.dll")]
         static extern System.IntPtr clutter_backend_get_type();
+
+        [DllImport("libclutter-win32-1.0-0.dll")]
+        static extern IntPtr clutter_get_default_backend();
+
+        /// <summary>
+        /// The backend the native library uses; the same wrapper comes back each time.
+        /// </summary>
+        public static Backend Default {
+            get {
+                IntPtr raw_ret = clutter_get_default_backend();
+                Backend ret = GLib.Object.GetObject(raw_ret) as Backend;
+                return ret;
+            }
+        }
         
         [GLib.SignalAttribute("resolution-changed")]
         public event System.EventHandler ResolutionChanged {
@@ -191,10 +205,10 @@ namespace Clutter {
         /// </summary>
         private static void OverridePreParse (GLib.GType gtype)
         {
-            OverridePreParse (gtype, PreParseVMCallback);
+            OverridePreParseSlot (gtype, PreParseVMCallback);
         }
         
-        private static void OverridePreParse (GLib.GType gtype, PreParseNativeDelegate callback)
+        private static void OverridePreParseSlot (GLib.GType gtype, PreParseNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.PreParse = callback;
@@ -260,10 +274,10 @@ namespace Clutter {
         
         private static void OverridePostParse (GLib.GType gtype)
         {
-            OverridePostParse (gtype, PostParseVMCallback);
+            OverridePostParseSlot (gtype, PostParseVMCallback);
         }
         
-        private static void OverridePostParse (GLib.GType gtype, PostParseNativeDelegate callback)
+        private static void OverridePostParseSlot (GLib.GType gtype, PostParseNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.PostParse = callback;
@@ -314,10 +328,10 @@ namespace Clutter {
 
         static void OverrideCreateStage (GLib.GType gtype)
         {
-            OverrideCreateStage (gtype, CreateStageVMCallback);
+            OverrideCreateStageSlot (gtype, CreateStageVMCallback);
         }
 
-        static void OverrideCreateStage (GLib.GType gtype, CreateStageNativeDelegate callback)
+        static void OverrideCreateStageSlot (GLib.GType gtype, CreateStageNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.CreateStage = callback;
@@ -373,10 +387,10 @@ namespace Clutter {
 
         static void OverrideInitEvents (GLib.GType gtype)
         {
-            OverrideInitEvents (gtype, InitEventsVMCallback);
+            OverrideInitEventsSlot (gtype, InitEventsVMCallback);
         }
 
-        static void OverrideInitEvents (GLib.GType gtype, InitEventsNativeDelegate callback)
+        static void OverrideInitEventsSlot (GLib.GType gtype, InitEventsNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.InitEvents = callback;
@@ -426,10 +440,10 @@ namespace Clutter {
 
         static void OverrideInitFeatures (GLib.GType gtype)
         {
-            OverrideInitFeatures (gtype, InitFeaturesVMCallback);
+            OverrideInitFeaturesSlot (gtype, InitFeaturesVMCallback);
         }
 
-        static void OverrideInitFeatures (GLib.GType gtype, InitFeaturesNativeDelegate callback)
+        static void OverrideInitFeaturesSlot (GLib.GType gtype, InitFeaturesNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.InitFeatures = callback;
@@ -474,10 +488,10 @@ namespace Clutter {
         
         private static void OverrideGetFeatures (GLib.GType gtype)
         {
-            OverrideGetFeatures (gtype, GetFeaturesVMCallback);
+            OverrideGetFeaturesSlot (gtype, GetFeaturesVMCallback);
         }
         
-        private static void OverrideGetFeatures (GLib.GType gtype, GetFeaturesNativeDelegate callback)
+        private static void OverrideGetFeaturesSlot (GLib.GType gtype, GetFeaturesNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.GetFeatures = callback;
@@ -530,10 +544,10 @@ namespace Clutter {
 
         static void OverrideRedraw (GLib.GType gtype)
         {
-            OverrideRedraw (gtype, RedrawVMCallback);
+            OverrideRedrawSlot (gtype, RedrawVMCallback);
         }
 
-        static void OverrideRedraw (GLib.GType gtype, RedrawNativeDelegate callback)
+        static void OverrideRedrawSlot (GLib.GType gtype, RedrawNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.Redraw = callback;
@@ -578,10 +592,10 @@ namespace Clutter {
         
         private static void OverrideCreateContext (GLib.GType gtype)
         {
-            OverrideCreateContext (gtype, CreateContextVMCallback);
+            OverrideCreateContextSlot (gtype, CreateContextVMCallback);
         }
         
-        private static void OverrideCreateContext (GLib.GType gtype, CreateContextNativeDelegate callback)
+        private static void OverrideCreateContextSlot (GLib.GType gtype, CreateContextNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.CreateContext = callback;
@@ -636,10 +650,10 @@ namespace Clutter {
 
         static void OverrideEnsureContext (GLib.GType gtype)
         {
-            OverrideEnsureContext (gtype, EnsureContextVMCallback);
+            OverrideEnsureContextSlot (gtype, EnsureContextVMCallback);
         }
 
-        static void OverrideEnsureContext (GLib.GType gtype, EnsureContextNativeDelegate callback)
+        static void OverrideEnsureContextSlot (GLib.GType gtype, EnsureContextNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.EnsureContext = callback;
@@ -684,10 +698,10 @@ namespace Clutter {
 
         static void OverrideResolutionChanged (GLib.GType gtype)
         {
-            OverrideResolutionChanged (gtype, ResolutionChangedVMCallback);
+            OverrideResolutionChangedSlot (gtype, ResolutionChangedVMCallback);
         }
 
-        static void OverrideResolutionChanged (GLib.GType gtype, ResolutionChangedNativeDelegate callback)
+        static void OverrideResolutionChangedSlot (GLib.GType gtype, ResolutionChangedNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.ResolutionChanged = callback;
@@ -732,10 +746,10 @@ namespace Clutter {
 
         static void OverrideFontChanged (GLib.GType gtype)
         {
-            OverrideFontChanged (gtype, FontChangedVMCallback);
+            OverrideFontChangedSlot (gtype, FontChangedVMCallback);
         }
 
-        static void OverrideFontChanged (GLib.GType gtype, FontChangedNativeDelegate callback)
+        static void OverrideFontChangedSlot (GLib.GType gtype, FontChangedNativeDelegate callback)
         {
             ClutterBackendClass class_iface = GetClassStruct(gtype, false);
             class_iface.FontChanged = callback;

@@ -120,14 +120,14 @@ namespace Clutter {
 		}
 		static void OverrideAlphaNotify (GLib.GType gtype)
 		{
-			OverrideAlphaNotify (gtype, AlphaNotifyVMCallback);
+			OverrideAlphaNotifySlot (gtype, AlphaNotifyVMCallback);
 		}
 
 		/// <summary>
 		/// Reads the live native struct without the cache, replaces one slot and writes the whole
 		/// struct back. The other slots keep whatever the native class already held.
 		/// </summary>
-		static void OverrideAlphaNotify (GLib.GType gtype, AlphaNotifyNativeDelegate callback)
+		static void OverrideAlphaNotifySlot (GLib.GType gtype, AlphaNotifyNativeDelegate callback)
 		{
 			var class_struct = GetClassStruct(gtype, false);
 			class_struct.AlphaNotify = callback;
@@ -180,10 +180,10 @@ namespace Clutter {
 		}
 		static void OverrideApplied (GLib.GType gtype)
 		{
-			OverrideApplied (gtype, AppliedVMCallback);
+			OverrideAppliedSlot (gtype, AppliedVMCallback);
 		}
 
-		static void OverrideApplied (GLib.GType gtype, AppliedNativeDelegate callback)
+		static void OverrideAppliedSlot (GLib.GType gtype, AppliedNativeDelegate callback)
 		{
 			var class_struct = GetClassStruct(gtype, false);
 			class_struct.Applied = callback;
@@ -224,10 +224,10 @@ namespace Clutter {
 		}
 		static void OverrideRemoved (GLib.GType gtype)
 		{
-			OverrideRemoved (gtype, RemovedVMCallback);
+			OverrideRemovedSlot (gtype, RemovedVMCallback);
 		}
 
-		static void OverrideRemoved (GLib.GType gtype, RemovedNativeDelegate callback)
+		static void OverrideRemovedSlot (GLib.GType gtype, RemovedNativeDelegate callback)
 		{
 			var class_struct = GetClassStruct(gtype, false);
 			class_struct.Removed = callback;

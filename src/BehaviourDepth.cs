@@ -82,6 +82,14 @@ namespace Clutter {
 		}
 
 		/// <summary>
+		/// The native depth class adds no field past ClutterBehaviourClass.
+		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
+		struct ClutterBehaviourDepthClass
+		{
+		}
+
+		/// <summary>
 		/// This cache is separate from the one in Behaviour because it stores a different struct
 		/// type.
 		/// </summary>

@@ -69,7 +69,7 @@ namespace Clutter {
 		/// Byte offset of this type's class struct past the parent class, used to find the Validate
 		/// and ComputeValue slots.
 		/// </summary>
-		private static uint class_offset = GTypeExtensions.GetClassSize (typeof(GLib.InitiallyUnowned));
+		private static uint class_offset = GTypeExtensions.GetClassSize ((GLib.GType) typeof(GLib.InitiallyUnowned));
 
 		/// <summary>
 		/// The delegate is kept in a static field so the garbage collector never frees it while
@@ -84,10 +84,10 @@ namespace Clutter {
 		}
 
 		private static void OverrideValidate (GLib.GType gtype) {
-			OverrideValidate (gtype, ValidateVMCallback);
+			OverrideValidateSlot (gtype, ValidateVMCallback);
 		}
 
-		private static void OverrideValidate (GLib.GType gtype, ValidateNativeDelegate callback)
+		private static void OverrideValidateSlot (GLib.GType gtype, ValidateNativeDelegate callback)
 		{
 			// Reads uncached so the write-back starts from the current native slots rather than a
 			// stale copy.
@@ -140,10 +140,10 @@ namespace Clutter {
 		}
 
 		private static void OverrideComputeValue (GLib.GType gtype) {
-			OverrideComputeValue (gtype, ComputeValueVMCallback);
+			OverrideComputeValueSlot (gtype, ComputeValueVMCallback);
 		}
 
-		private static void OverrideComputeValue (GLib.GType gtype, ComputeValueNativeDelegate callback)
+		private static void OverrideComputeValueSlot (GLib.GType gtype, ComputeValueNativeDelegate callback)
 		{
 			ClutterIntervalClass class_struct = GetClassStruct (gtype, false);
 			class_struct.ComputeValue = callback;

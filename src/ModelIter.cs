@@ -67,14 +67,14 @@ namespace Clutter {
 
 		private static void OverrideGetValue (GLib.GType gtype)
 		{
-			OverrideGetValue (gtype, GetValueVMCallback);
+			OverrideGetValueSlot (gtype, GetValueVMCallback);
 		}
 
 		/// <summary>
 		/// Reads the live class structure uncached, patches one slot and writes the whole structure
 		/// back, so the other slots keep their current values.
 		/// </summary>
-		private static void OverrideGetValue (GLib.GType gtype, GetValueNativeDelegate callback)
+		private static void OverrideGetValueSlot (GLib.GType gtype, GetValueNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.GetValue = callback;
@@ -137,10 +137,10 @@ namespace Clutter {
 
 		private static void OverrideSetValue (GLib.GType gtype)
 		{
-			OverrideSetValue (gtype, SetValueVMCallback);
+			OverrideSetValueSlot (gtype, SetValueVMCallback);
 		}
 
-		private static void OverrideSetValue (GLib.GType gtype, SetValueNativeDelegate callback)
+		private static void OverrideSetValueSlot (GLib.GType gtype, SetValueNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.SetValue = callback;
@@ -192,10 +192,10 @@ namespace Clutter {
 
 		private static void OverrideIsFirst (GLib.GType gtype)
 		{
-			OverrideIsFirst (gtype, IsFirstVMCallback);
+			OverrideIsFirstSlot (gtype, IsFirstVMCallback);
 		}
 
-		private static void OverrideIsFirst (GLib.GType gtype, IsFirstNativeDelegate callback)
+		private static void OverrideIsFirstSlot (GLib.GType gtype, IsFirstNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.IsFirst = callback;
@@ -250,10 +250,10 @@ namespace Clutter {
 
 		private static void OverrideIsLast (GLib.GType gtype)
 		{
-			OverrideIsLast (gtype, IsLastVMCallback);
+			OverrideIsLastSlot (gtype, IsLastVMCallback);
 		}
 
-		private static void OverrideIsLast (GLib.GType gtype, IsLastNativeDelegate callback)
+		private static void OverrideIsLastSlot (GLib.GType gtype, IsLastNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.IsLast = callback;
@@ -304,10 +304,10 @@ namespace Clutter {
 
 		private static void OverrideNext (GLib.GType gtype)
 		{
-			OverrideNext (gtype, NextVMCallback);
+			OverrideNextSlot (gtype, NextVMCallback);
 		}
 
-		private static void OverrideNext (GLib.GType gtype, NextNativeDelegate callback)
+		private static void OverrideNextSlot (GLib.GType gtype, NextNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.Next = callback;
@@ -360,10 +360,10 @@ namespace Clutter {
 
 		private static void OverridePrev (GLib.GType gtype)
 		{
-			OverridePrev (gtype, PrevVMCallback);
+			OverridePrevSlot (gtype, PrevVMCallback);
 		}
 
-		private static void OverridePrev (GLib.GType gtype, PrevNativeDelegate callback)
+		private static void OverridePrevSlot (GLib.GType gtype, PrevNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.Prev = callback;
@@ -414,10 +414,10 @@ namespace Clutter {
 
 		private static void OverrideGetModel (GLib.GType gtype)
 		{
-			OverrideGetModel (gtype, GetModelVMCallback);
+			OverrideGetModelSlot (gtype, GetModelVMCallback);
 		}
 
-		private static void OverrideGetModel (GLib.GType gtype, GetModelNativeDelegate callback)
+		private static void OverrideGetModelSlot (GLib.GType gtype, GetModelNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.GetModel = callback;
@@ -468,10 +468,10 @@ namespace Clutter {
 
 		private static void OverrideGetRow (GLib.GType gtype)
 		{
-			OverrideGetRow (gtype, GetRowVMCallback);
+			OverrideGetRowSlot (gtype, GetRowVMCallback);
 		}
 
-		private static void OverrideGetRow (GLib.GType gtype, GetRowNativeDelegate callback)
+		private static void OverrideGetRowSlot (GLib.GType gtype, GetRowNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.GetRow = callback;
@@ -523,10 +523,10 @@ namespace Clutter {
 
 		private static void OverrideCopy (GLib.GType gtype)
 		{
-			OverrideCopy (gtype, CopyVMCallback);
+			OverrideCopySlot (gtype, CopyVMCallback);
 		}
 
-		private static void OverrideCopy (GLib.GType gtype, CopyNativeDelegate callback)
+		private static void OverrideCopySlot (GLib.GType gtype, CopyNativeDelegate callback)
 		{
 			ClutterModelIterClass class_iface = GetClassStruct (gtype, false);
 			class_iface.Copy = callback;
