@@ -237,11 +237,17 @@ namespace Clutter {
 		}
 
 		/// <summary>
-		/// The wrapper's native delegate is handed to native code; nothing here keeps the wrapper
-		/// alive after the call returns.
+		/// The wrapper of the function registered for each value type.
+		/// </summary>
+		static Hashtable progress_funcs = new Hashtable ();
+
+		/// <summary>
+		/// The wrapper's native delegate is handed to native code; progress_funcs keeps the wrapper
+		/// alive as long as the registration lasts.
 		/// </summary>
 		public static void RegisterProgressFunc(GLib.GType value_type, ProgressFunc func) {
 			ClutterSharp.ProgressFuncWrapper func_wrapper = new ClutterSharp.ProgressFuncWrapper (func);
+			progress_funcs [value_type] = func_wrapper;
 			clutter_interval_register_progress_func(value_type.Val, func_wrapper.NativeDelegate);
 		}
 
@@ -251,14 +257,14 @@ namespace Clutter {
 			return ret;
 		}
 
-		public void GetFinalValue(GLib.Value value) {
+		public void GetFinalValue(ref GLib.Value value) {
 			IntPtr native_value = GLib.Marshaller.StructureToPtrAlloc (value);
 			clutter_interval_get_final_value(Handle, native_value);
 			value = (GLib.Value) Marshal.PtrToStructure (native_value, typeof (GLib.Value));
 			Marshal.FreeHGlobal (native_value);
 		}
 
-		public void GetInitialValue(GLib.Value value) {
+		public void GetInitialValue(ref GLib.Value value) {
 			IntPtr native_value = GLib.Marshaller.StructureToPtrAlloc (value);
 			clutter_interval_get_initial_value(Handle, native_value);
 			value = (GLib.Value) Marshal.PtrToStructure (native_value, typeof (GLib.Value));
@@ -299,7 +305,7 @@ namespace Clutter {
 			return ret;
 		}
 
-		public bool ComputeValue(double factor, GLib.Value value) {
+		public bool ComputeValue(double factor, ref GLib.Value value) {
 			IntPtr native_value = GLib.Marshaller.StructureToPtrAlloc (value);
 			bool raw_ret = clutter_interval_compute_value(Handle, factor, native_value);
 			bool ret = raw_ret;
