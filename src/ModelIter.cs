@@ -709,10 +709,10 @@ namespace Clutter {
 		static extern void clutter_model_iter_get_value(IntPtr raw, uint column, IntPtr value);
 
 		/// <summary>
-		/// The read result lands in a temporary copy, and reassigning the by-value parameter does
-		/// not hand it back, so the caller's value stays unchanged.
+		/// The native call initialises the value to the column's type and fills it; the result is
+		/// read back into the caller's value.
 		/// </summary>
-		public void GetValue(uint column, GLib.Value value) {
+		public void GetValue(uint column, ref GLib.Value value) {
 			IntPtr native_value = GLib.Marshaller.StructureToPtrAlloc (value);
 			clutter_model_iter_get_value(Handle, column, native_value);
 			value = (GLib.Value) Marshal.PtrToStructure (native_value, typeof (GLib.Value));
