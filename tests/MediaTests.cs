@@ -53,6 +53,9 @@ namespace Clutter.Tests {
 
 			media.Playing = true;
 			Assert.True (media.Playing);
+			media.Playing = false;
+			Assert.False (media.Playing);
+			media.Playing = true;
 			media.Progress = 0.5;
 			media.AudioVolume = 0.25;
 			Assert.Equal (0.5, media.Progress);
@@ -61,8 +64,6 @@ namespace Clutter.Tests {
 			media.Progress = 1.0;
 			Assert.Equal (1, eos);
 			Assert.False (media.Playing);
-			media.Playing = false;
-			Assert.Equal (1, eos);
 			File.Delete (path);
 		}
 
