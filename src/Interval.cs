@@ -154,9 +154,10 @@ namespace Clutter {
 		{
 			try {
 				Clutter.Interval __obj = GLib.Object.GetObject (inst, false) as Clutter.Interval;
-				// The value is copied out of native memory, so changes the override makes to its
-				// copy never reach the caller's buffer.
-				bool __result = __obj.OnComputeValue(factor, (GLib.Value) Marshal.PtrToStructure (value, typeof (GLib.Value)));
+				// The override works on a copy, which is written back over the caller's buffer.
+				GLib.Value managed_value = (GLib.Value) Marshal.PtrToStructure (value, typeof (GLib.Value));
+				bool __result = __obj.OnComputeValue(factor, ref managed_value);
+				Marshal.StructureToPtr (managed_value, value, false);
 				return __result;
 			} catch (Exception e) {
 				GLib.ExceptionManager.RaiseUnhandledException (e, true);
@@ -166,18 +167,18 @@ namespace Clutter {
 		}
 
 		[GLib.DefaultSignalHandler(Type=typeof(Clutter.Interval), ConnectionMethod="OverrideComputeValue")]
-		protected virtual bool OnComputeValue (double factor, GLib.Value value)
+		protected virtual bool OnComputeValue (double factor, ref GLib.Value value)
 		{
-			return InternalComputeValue (factor, value);
+			return InternalComputeValue (factor, ref value);
 		}
 
-		private bool InternalComputeValue (double factor, GLib.Value value)
+		private bool InternalComputeValue (double factor, ref GLib.Value value)
 		{
 			ComputeValueNativeDelegate unmanaged = GetClassStruct (GTypeExtensions.GetThresholdType(this.LookupGType()), true).ComputeValue;
 			if (unmanaged == null) return false;
 
-			// The value is copied to unmanaged memory for the call and read back afterwards; the
-			// read-back only updates the local parameter, since it is passed by value.
+			// The value is copied to unmanaged memory for the call and read back into the
+			// caller's value afterwards.
 			IntPtr native_value = GLib.Marshaller.StructureToPtrAlloc (value);
 			bool __result = unmanaged (this.Handle, factor, native_value);
 			value = (GLib.Value) Marshal.PtrToStructure (native_value, typeof (GLib.Value));

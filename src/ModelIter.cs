@@ -91,21 +91,22 @@ namespace Clutter {
 				// If inst has no ModelIter wrapper, __obj is null and the resulting exception is
 				// reported by the catch below.
 				ModelIter __obj = GLib.Object.GetObject (inst, false) as ModelIter;
-				// The value is marshalled as a copy, so writes an override makes to it do not
-				// reach the native caller's value.
-				__obj.OnGetValue (column, (GLib.Value) Marshal.PtrToStructure (value, typeof (GLib.Value)));
+				// The override works on a copy, which is written back over the native value.
+				GLib.Value managed_value = (GLib.Value) Marshal.PtrToStructure (value, typeof (GLib.Value));
+				__obj.OnGetValue (column, ref managed_value);
+				Marshal.StructureToPtr (managed_value, value, false);
 			} catch (Exception e) {
 				GLib.ExceptionManager.RaiseUnhandledException (e, false);
 			}
 		}
 
 		[GLib.DefaultSignalHandler(Type=typeof(Clutter.ModelIter), ConnectionMethod="OverrideGetValue")]
-		protected virtual void OnGetValue (uint column, GLib.Value value)
+		protected virtual void OnGetValue (uint column, ref GLib.Value value)
 		{
-			InternalGetValue (column, value);
+			InternalGetValue (column, ref value);
 		}
 
-		private void InternalGetValue (uint column, GLib.Value value)
+		private void InternalGetValue (uint column, ref GLib.Value value)
 		{
 			// Chains to the nearest non-managed ancestor type; using this type's own structure
 			// would call back into the managed override and recurse.
@@ -115,8 +116,8 @@ namespace Clutter {
 			if (parent.GetValue == null)
 				return;
 
-			// The value is copied to unmanaged memory for the call and freed right after; the
-			// copy-back only reassigns the local parameter, so the caller sees no change.
+			// The value is copied to unmanaged memory for the call, read back into the caller's
+			// value and freed right after.
 			IntPtr native_value = GLib.Marshaller.StructureToPtrAlloc (value);
 			parent.GetValue (this.Handle, column, native_value);
 			value = (GLib.Value) Marshal.PtrToStructure (native_value, typeof (GLib.Value));

@@ -75,16 +75,25 @@ namespace Clutter.Tests {
 			{
 				return pspec == Accepted;
 			}
+
+			protected override bool OnComputeValue (double factor, ref GLib.Value value)
+			{
+				value.Val = factor / 2;
+				return true;
+			}
 		}
 
 		[Fact]
-		public void SubclassOverrideAnswersValidate ()
+		public void SubclassOverridesAnswerValidateAndComputeValue ()
 		{
 			IntPtr range = g_param_spec_double ("x", "x", "x", 0, 1, 0, 3);
 			var picky = new Picky ();
 			Assert.False (picky.Validate (range));
 			picky.Accepted = range;
 			Assert.True (picky.Validate (range));
+			var result = new GLib.Value (GLib.GType.Double);
+			Assert.True (picky.ComputeValue (0.8, ref result));
+			Assert.Equal (0.4, (double) result);
 		}
 
 		class Derived : Interval {

@@ -55,6 +55,7 @@ namespace Clutter.Tests {
 			protected override bool OnIsFirst () { return Position == 0; }
 			protected override bool OnIsLast () { return Position == 9; }
 			protected override uint OnGetRow () { return Position; }
+			protected override void OnGetValue (uint column, ref GLib.Value value) { value.Val = (int) column * 7; }
 
 			protected override ModelIter OnNext ()
 			{
@@ -73,6 +74,9 @@ namespace Clutter.Tests {
 			Assert.False (iter.IsFirst);
 			iter.Position = 9;
 			Assert.True (iter.IsLast);
+			var cell = new GLib.Value (GLib.GType.Int);
+			iter.GetValue (3, ref cell);
+			Assert.Equal (21, (int) cell);
 		}
 
 		class DerivedModel : ListModel {
