@@ -17,7 +17,7 @@ namespace Clutter.Tests {
 		/// </summary>
 		static string WriteWav ()
 		{
-			string path = Path.Combine (Path.GetTempPath (), "clutter-sharp-test.wav");
+			string path = Path.Combine (Path.GetTempPath (), "clutter-media-test.wav");
 			const int data_size = 24000;
 			using (var writer = new BinaryWriter (File.Create (path))) {
 				writer.Write ("RIFF".ToCharArray ());
@@ -74,7 +74,7 @@ namespace Clutter.Tests {
 			IntPtr error = IntPtr.Zero;
 			media.Error += (o, args) => error = args.Error;
 
-			media.Filename = "/nonexistent/clutter-sharp.wav";
+			media.Filename = "/nonexistent/missing-media.wav";
 
 			Assert.NotEqual (IntPtr.Zero, error);
 			Assert.False (media.CanSeek);
