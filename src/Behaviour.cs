@@ -69,7 +69,7 @@ namespace Clutter {
 		/// The behaviour class fields start right after the parent class struct. If the parent
 		/// class size were 136 bytes, AlphaNotify would sit at class pointer + 136.
 		/// </summary>
-		private static uint class_offset = (uint)((GLib.GType)typeof(GLib.Object)).GetClassSize();
+		private static uint class_offset = ((GLib.GType)typeof(GLib.Object)).GetClassSize();
 
 		[GLib.Signal("removed")]
 		public event RemovedHandler Removed {
@@ -104,7 +104,7 @@ namespace Clutter {
 			}
 			set {
 				// A null alpha is passed to native code as a zero pointer.
-				clutter_behaviour_set_alpha (Handle, value == null ? IntPtr.Zero : ((value == null) ? IntPtr.Zero : ((Clutter.Alpha) value).Handle));
+				clutter_behaviour_set_alpha (Handle, value == null ? IntPtr.Zero : value.Handle);
 			}
 		}
 
@@ -212,7 +212,7 @@ namespace Clutter {
 			AppliedNativeDelegate unmanaged = class_struct.Applied;
 			if (unmanaged == null) return;
 
-			unmanaged (this.Handle, actor == null ? IntPtr.Zero : ((actor == null) ? IntPtr.Zero : ((Clutter.Actor) actor).Handle));
+			unmanaged (this.Handle, actor == null ? IntPtr.Zero : actor.Handle);
 		}
 
 		static RemovedNativeDelegate RemovedVMCallback {
@@ -256,7 +256,7 @@ namespace Clutter {
 			RemovedNativeDelegate unmanaged = class_struct.Removed;
 			if (unmanaged == null) return;
 
-			unmanaged (this.Handle, actor == null ? IntPtr.Zero : ((actor == null) ? IntPtr.Zero : ((Clutter.Actor) actor).Handle));
+			unmanaged (this.Handle, actor == null ? IntPtr.Zero : actor.Handle);
 		}
 		/// <summary>
 		/// Mirrors the native class struct after the parent class. Field order and count must
@@ -320,11 +320,11 @@ namespace Clutter {
 		[GLib.CDeclCallback]
 		delegate void RemovedNativeDelegate (IntPtr inst, IntPtr actor);
 		public void Remove(Clutter.Actor actor) {
-			clutter_behaviour_remove(Handle, actor == null ? IntPtr.Zero : ((actor == null) ? IntPtr.Zero : ((Clutter.Actor) actor).Handle));
+			clutter_behaviour_remove(Handle, actor == null ? IntPtr.Zero : actor.Handle);
 		}
 
 		public bool IsApplied(Clutter.Actor actor) {
-			bool raw_ret = clutter_behaviour_is_applied(Handle, actor == null ? IntPtr.Zero : ((actor == null) ? IntPtr.Zero : ((Clutter.Actor) actor).Handle));
+			bool raw_ret = clutter_behaviour_is_applied(Handle, actor == null ? IntPtr.Zero : actor.Handle);
 			bool ret = raw_ret;
 			return ret;
 		}
@@ -353,7 +353,7 @@ namespace Clutter {
 		}
 
 		public void Apply(Clutter.Actor actor) {
-			clutter_behaviour_apply(Handle, actor == null ? IntPtr.Zero : ((actor == null) ? IntPtr.Zero : ((Clutter.Actor) actor).Handle));
+			clutter_behaviour_apply(Handle, actor == null ? IntPtr.Zero : actor.Handle);
 		}
 
 		/// <summary>

@@ -40,14 +40,14 @@ namespace Clutter {
 				return;
 			}
 			// The exact type uses the native constructor directly.
-			Raw = clutter_behaviour_depth_new(alpha == null ? IntPtr.Zero : ((alpha == null) ? IntPtr.Zero : ((Clutter.Alpha) alpha).Handle), depth_start, depth_end);
+			Raw = clutter_behaviour_depth_new(alpha == null ? IntPtr.Zero : alpha.Handle, depth_start, depth_end);
 		}
 
 		/// <summary>
 		/// Depth class fields follow the behaviour class struct, so the offset is that struct's
 		/// size.
 		/// </summary>
-		private static uint class_offset = (uint)((GLib.GType)typeof(Clutter.Behaviour)).GetClassSize();
+		private static uint class_offset = ((GLib.GType)typeof(Clutter.Behaviour)).GetClassSize();
 
 		[GLib.Property ("depth-end")]
 		public int DepthEnd {
