@@ -14,13 +14,13 @@ namespace Clutter {
 		/// handed to native code stay valid.
 		/// </summary>
 		static AlphaNotifyNativeDelegate AlphaNotify_cb_delegate;
-				static AppliedNativeDelegate Applied_cb_delegate;
-				static RemovedNativeDelegate Removed_cb_delegate;
-				/// <summary>
-				/// GType to class struct snapshot. It is created lazily by GetClassStruct and read
-				/// only when use_cache is true.
-				/// </summary>
-				static System.Collections.Hashtable class_structs;
+		static AppliedNativeDelegate Applied_cb_delegate;
+		static RemovedNativeDelegate Removed_cb_delegate;
+		/// <summary>
+		/// GType to class struct snapshot. It is created lazily by GetClassStruct and read
+		/// only when use_cache is true.
+		/// </summary>
+		static System.Collections.Hashtable class_structs;
 		[DllImport("libclutter-win32-1.0-0.dll")]
 		static extern IntPtr clutter_behaviour_get_alpha(IntPtr raw);
 
@@ -153,7 +153,6 @@ namespace Clutter {
 		/// the subclass type.
 		/// </summary>
 		[GLib.DefaultSignalHandler(Type=typeof(Clutter.Behaviour), ConnectionMethod="OverrideAlphaNotify")]
-
 		protected virtual void OnAlphaNotify (double alpha_value)
 		{
 			InternalAlphaNotify (alpha_value);
@@ -200,7 +199,6 @@ namespace Clutter {
 			}
 		}
 		[GLib.DefaultSignalHandler(Type=typeof(Clutter.Behaviour), ConnectionMethod="OverrideApplied")]
-
 		protected virtual void OnApplied (Clutter.Actor actor)
 		{
 			InternalApplied (actor);
@@ -244,7 +242,6 @@ namespace Clutter {
 			}
 		}
 		[GLib.DefaultSignalHandler(Type=typeof(Clutter.Behaviour), ConnectionMethod="OverrideRemoved")]
-
 		protected virtual void OnRemoved (Clutter.Actor actor)
 		{
 			InternalRemoved (actor);
@@ -265,14 +262,14 @@ namespace Clutter {
 		[StructLayout(LayoutKind.Sequential)]
 		struct ClutterBehaviourClass
 		{
-						public AlphaNotifyNativeDelegate AlphaNotify;
-						public AppliedNativeDelegate Applied;
-						public RemovedNativeDelegate Removed;
-						/// <summary>
-						/// The reserved slots keep the struct at its native size, so a write-back
-						/// covers exactly the native struct.
-						/// </summary>
-						private IntPtr ClutterBehaviour1;
+			public AlphaNotifyNativeDelegate AlphaNotify;
+			public AppliedNativeDelegate Applied;
+			public RemovedNativeDelegate Removed;
+			/// <summary>
+			/// The reserved slots keep the struct at its native size, so a write-back
+			/// covers exactly the native struct.
+			/// </summary>
+			private IntPtr ClutterBehaviour1;
 			private IntPtr ClutterBehaviour2;
 			private IntPtr ClutterBehaviour3;
 			private IntPtr ClutterBehaviour4;
