@@ -145,7 +145,7 @@ namespace Clutter {
 		/// Implementors get wrapped, plain objects get an adapter over their handle, and objects
 		/// already implementing Media come back as they are.
 		/// </summary>
-		public static new Clutter.Media GetObject (GLib.Object obj) {
+		public static Clutter.Media GetObject (GLib.Object obj) {
 			if (obj == null)
 				return null;
 			else if (obj is MediaImplementor)
