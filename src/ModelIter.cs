@@ -589,8 +589,8 @@ namespace Clutter {
 			if (use_cache && class_structs.Contains (gtype))
 				return (ClutterModelIterClass) class_structs [gtype];
 
-			IntPtr gtype_struct = GTypeExtensions.GetClassPtr (gtype);
-			IntPtr raw_ptr = new IntPtr (gtype_struct.ToInt64 () + class_offset);
+			IntPtr class_ptr = GTypeExtensions.GetClassPtr (gtype);
+			IntPtr raw_ptr = new IntPtr (class_ptr.ToInt64 () + class_offset);
 			ClutterModelIterClass class_struct = (ClutterModelIterClass) Marshal.PtrToStructure (raw_ptr, typeof (ClutterModelIterClass));
 
 			if (use_cache)
@@ -600,8 +600,8 @@ namespace Clutter {
 
 		private static void OverrideClassStruct (GLib.GType gtype, ClutterModelIterClass class_struct)
 		{
-			IntPtr gtype_struct = GTypeExtensions.GetClassPtr (gtype);
-			IntPtr raw_ptr = new IntPtr (gtype_struct.ToInt64 () + class_offset);
+			IntPtr class_ptr = GTypeExtensions.GetClassPtr (gtype);
+			IntPtr raw_ptr = new IntPtr (class_ptr.ToInt64 () + class_offset);
 			// False means the old contents are not freed first; the delegate slots are function
 			// pointers, not owned blocks.
 			Marshal.StructureToPtr (class_struct, raw_ptr, false);
